@@ -2,9 +2,9 @@ using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 using RalraTra.EntityFramework.Extensions;
-using RalraTra.EntityFramework.Repository.Interfaces;
-using RalraTra.Primitives.Types.Entities;
-using RalraTra.Primitives.Types.Models.Paging;
+using RalraTra.EntityFramework.Repository.V2.Interfaces;
+using RalraTra.Primitives.Types.Interfaces;
+using RalraTra.Common.Paging;
 
 namespace RalraTra.EntityFramework.Repository.Implementation;
 

@@ -53,9 +53,10 @@ namespace RalraTra.EntityFramework.Repository.Implementation
             bool getSoftDeleted = false
         )
         {
-            return await Task.FromResult(
-                MapToList(GetQueryable(include, trackable).Where(where ?? (x => true)))
-            );
+            IQueryable<EntityType> query = FilterSoftDeleted(GetQueryable(include, trackable), getSoftDeleted)
+                .Where(where ?? (x => true))
+                .OrderIt<EntityType, ModelType>(sortOptions?.OrderBy, sortOptions?.Ascending ?? true);
+            return await Task.FromResult(select != null ? query.Select(select).ToList() : MapToList(query));
         }
 
         /// <summary>
@@ -79,7 +80,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
         )
         {
             return await Task.FromResult(
-                GetQueryable(include, trackable)
+                FilterSoftDeleted(GetQueryable(include, trackable), getSoftDeleted)
                     .Where(where ?? (x => true))
                     .OrderIt<EntityType, ModelType>(sortOptions?.OrderBy, sortOptions?.Ascending ?? true)
                     .Select(select)
@@ -112,11 +113,11 @@ namespace RalraTra.EntityFramework.Repository.Implementation
         {
 
             return await Task.FromResult(
-                GetQueryable(include, trackable)
+                FilterSoftDeleted(GetQueryable(include, trackable), getSoftDeleted)
                     .Where(where ?? (x => true))
                     .SearchIt<EntityType, ModelType>(searchOptions?.SearchQuery, searchOptions?.Searchable)
                     .OrderIt<EntityType, ModelType>(sortOptions?.OrderBy, sortOptions?.Ascending ?? true)
-                    .PagedIt(MapToList, pagingOptions?.Page ?? 1, pagingOptions?.PageSize ?? 50)
+                    .PagedIt(items => select != null ? items.Select(select).ToList() : MapToList(items), pagingOptions?.Page ?? 1, pagingOptions?.PageSize ?? 50)
             );
         }
 
@@ -689,6 +690,12 @@ namespace RalraTra.EntityFramework.Repository.Implementation
         ///  created this method to allow addressing method thru delegate ;]
         public virtual async Task<bool> PurgeAsync(Expression<Func<EntityType, bool>> deleteCondition) =>
             await PurgeAsync(null, deleteCondition);
+
+        /// <summary>
+        /// Leaves soft deleted entities out of the query, unless they are asked for.
+        /// </summary>
+        private static IQueryable<EntityType> FilterSoftDeleted(IQueryable<EntityType> query, bool getSoftDeleted) =>
+            IsSoftDeletable && !getSoftDeleted ? query.Where(x => !((ISoftDeletable)x).IsDeleted) : query;
 
         /// <summary>
         /// Determines whether the current entity type is soft deletable.

@@ -1,0 +1,26 @@
+using RalraTra.EntityFramework.Repository.V2.Interfaces;
+
+namespace RalraTra.EntityFramework.Tests;
+
+/// <summary>
+/// Repository.Implementation.Repository, derived as a caller derives it.
+/// </summary>
+public class RepositoryTests : RepositoryContractTests
+{
+    private sealed class ItemRepository(TestDbContext db)
+        : RalraTra.EntityFramework.Repository.Implementation.Repository<Item, TestDbContext>(db);
+
+    public RepositoryTests() => Repository = new ItemRepository(Db);
+
+    protected override IRepository<Item, TestDbContext> Repository { get; }
+
+    [Fact]
+    public async Task Empty_id_deletes_nothing_and_no_match_finds_null()
+    {
+        Repository.Delete("");
+        await Repository.DeleteAsync("");
+        Assert.Equal(3, Repository.GetCount());
+
+        Assert.Null(Repository.GetSingleOrDefault(x => x.Id == "zz"));
+    }
+}
