@@ -39,7 +39,7 @@ public abstract class DatabaseTest : IDisposable
     /// <summary>
     /// Runs a transaction that adds d, then one that adds e and throws: only d stays.
     /// </summary>
-    protected async Task AssertTransactionCommitsAndRollsBack(Func<Func<TestDbContext, Task>?, Task> transactionAsync)
+    protected async Task AssertTransactionCommitsAndRollsBack(Func<Func<TestDbContext, Task>, Task> transactionAsync)
     {
         await transactionAsync(async db => { db.Items.Add(NewItem("d")); await db.SaveChangesAsync(); });
         await Assert.ThrowsAsync<InvalidOperationException>(() => transactionAsync(async db =>

@@ -21,13 +21,13 @@ public class ModelRepositoryAsyncTests : DatabaseTest
     [Fact]
     public async Task Get_maps_to_models_filtered_sorted_or_selected()
     {
-        var models = await _repository.GetAsync(include: q => q.Include(x => x.Category), where: x => x.Age >= 30, sortOptions: ByAge(false));
+        var models = await _repository.GetAsync(include: q => q.Include(x => x.Category!), where: x => x.Age >= 30, sortOptions: ByAge(false));
         Assert.Equal(["gamma", "alpha"], models.Select(x => x.Name));
 
         var selected = await _repository.GetAsync(select: x => new ItemModel { Name = x.Name.ToUpper() }, sortOptions: ByAge());
         Assert.Equal(["BETA", "ALPHA", "GAMMA"], selected.Select(x => x.Name));
 
-        var categories = await _repository.GetAsync<string?>(include: q => q.Include(x => x.Category), select: x => x.Category?.Name, sortOptions: ByAge(false));
+        var categories = await _repository.GetAsync<string?>(include: q => q.Include(x => x.Category!), select: x => x.Category?.Name, sortOptions: ByAge(false));
         Assert.Equal([null, "Tools", null], categories);
     }
 

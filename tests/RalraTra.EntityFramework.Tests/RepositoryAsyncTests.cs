@@ -21,7 +21,7 @@ public class RepositoryAsyncTests : DatabaseTest
     public async Task Get_filters_includes_projects_and_orders()
     {
         var projected = await _repository.GetAsync(
-            include: q => q.Include(x => x.Category),
+            include: q => q.Include(x => x.Category!),
             where: x => x.Age >= 20,
             select: x => $"{x.Name}:{x.Category?.Name}",
             orderBy: x => x.Age,

@@ -15,7 +15,7 @@ public abstract class RepositoryContractTests : DatabaseTest
     public async Task Get_filters_includes_and_selects()
     {
         var items = Repository.Get(
-            include: q => q.Include(x => x.Category),
+            include: q => q.Include(x => x.Category!),
             where: x => x.Age >= 30,
             select: x => new Item { Id = x.Id.ToUpper(), Category = x.Category });
         Assert.Equal(["A", "C"], items.Select(x => x.Id).Order());
