@@ -27,7 +27,7 @@ public abstract class DatabaseTest : IDisposable
 
     protected TestDbContext Db { get; }
 
-    protected static IMapper Mapper { get; } = new MapperConfiguration(c => c.CreateMap<Item, ItemModel>()).CreateMapper();
+    protected static IMapper Mapper { get; } = new MapperConfiguration(c => { c.CreateMap<Item, ItemModel>(); c.CreateMap<Category, Category>(); }).CreateMapper();
 
     protected static Item NewItem(string id, int age = 50) => new() { Id = id, Name = id, Age = age };
 
@@ -37,19 +37,19 @@ public abstract class DatabaseTest : IDisposable
     protected string[] StoredIds() => Db.Items.AsNoTracking().OrderBy(x => x.Id).Select(x => x.Id).ToArray();
 
     /// <summary>
-    /// Runs a transaction that adds d, then one that adds e and throws: only d stays.
+    /// Runs a transaction that adds d through the context and e through the repository, then one that adds f and throws: only d and e stay.
     /// </summary>
-    protected async Task AssertTransactionCommitsAndRollsBack(Func<Func<TestDbContext, Task>, Task> transactionAsync)
+    protected async Task AssertTransactionCommitsAndRollsBack(Func<Func<TestDbContext, Task>, Task> transactionAsync, Func<Item, Task> createAsync)
     {
-        await transactionAsync(async db => { db.Items.Add(NewItem("d")); await db.SaveChangesAsync(); });
+        await transactionAsync(async db => { db.Items.Add(NewItem("d")); await db.SaveChangesAsync(); await createAsync(NewItem("e")); });
         await Assert.ThrowsAsync<InvalidOperationException>(() => transactionAsync(async db =>
         {
-            db.Items.Add(NewItem("e"));
+            db.Items.Add(NewItem("f"));
             await db.SaveChangesAsync();
             throw new InvalidOperationException();
         }));
 
-        Assert.Equal(["a", "b", "c", "d"], StoredIds());
+        Assert.Equal(["a", "b", "c", "d", "e"], StoredIds());
     }
 
     public void Dispose()

@@ -12,6 +12,9 @@ public class ModelRepositoryAsyncTests : DatabaseTest
     private sealed class ItemRepository(TestDbContext db, IMapper mapper)
         : RalraTra.EntityFramework.Repository.Implementation.RepositoryAsync<Item, ItemModel, TestDbContext>(db, mapper);
 
+    private sealed class CategoryRepository(TestDbContext db, IMapper mapper)
+        : RalraTra.EntityFramework.Repository.Implementation.RepositoryAsync<Category, Category, TestDbContext>(db, mapper);
+
     private readonly ItemRepository _repository;
 
     public ModelRepositoryAsyncTests() => _repository = new ItemRepository(Db, Mapper);
@@ -29,6 +32,9 @@ public class ModelRepositoryAsyncTests : DatabaseTest
 
         var categories = await _repository.GetAsync<string?>(include: q => q.Include(x => x.Category!), select: x => x.Category?.Name, sortOptions: ByAge(false));
         Assert.Equal([null, "Tools", null], categories);
+
+        var mapped = await _repository.GetAsync<ItemModel>(sortOptions: ByAge());
+        Assert.Equal(["beta", "alpha", "gamma"], mapped.Select(x => x.Name));
     }
 
     [Fact]
@@ -81,7 +87,7 @@ public class ModelRepositoryAsyncTests : DatabaseTest
 
     [Fact]
     public Task Transaction_commits_and_rolls_back_when_the_action_throws() =>
-        AssertTransactionCommitsAndRollsBack(_repository.TransactionAsync);
+        AssertTransactionCommitsAndRollsBack(_repository.TransactionAsync, item => _repository.CreateAsync(item));
 
     [Fact]
     public async Task Delete_soft_deletes_by_id_condition_and_items_and_lists_leave_them_out()
@@ -92,6 +98,7 @@ public class ModelRepositoryAsyncTests : DatabaseTest
         Assert.Equal(["gamma"], (await _repository.GetAsync()).Select(x => x.Name));
         Assert.Equal(["c"], await _repository.GetAsync(select: x => x.Id));
         Assert.Equal(1, (await _repository.PagedAsync()).TotalItemsCount);
+        Assert.Equal(1, await _repository.GetCountAsync());
         Assert.Null(await _repository.GetByIdAsync("a"));
         Assert.Equal(3, (await _repository.GetAsync(getSoftDeleted: true)).Count);
         Assert.Equal(3, (await _repository.PagedAsync(getSoftDeleted: true)).TotalItemsCount);
@@ -100,6 +107,17 @@ public class ModelRepositoryAsyncTests : DatabaseTest
         await _repository.DeleteAsync(c);
         Assert.Empty(await _repository.GetAsync());
         Assert.Equal(["a", "b", "c"], StoredIds());
+    }
+
+    [Fact]
+    public async Task Delete_removes_entities_that_cannot_be_soft_deleted()
+    {
+        Db.Categories.Add(new Category { Id = "spare", Name = "Spare" });
+        Db.SaveChanges();
+
+        var deleted = await new CategoryRepository(Db, Mapper).DeleteAsync(x => x.Id == "spare");
+        Assert.Equal("Spare", Assert.Single(deleted).Name);
+        Assert.Equal(["tools"], Db.Categories.AsNoTracking().Select(x => x.Id));
     }
 
     [Fact]

@@ -42,6 +42,9 @@ public class RepositoryAsyncTests : DatabaseTest
         var typed = await _repository.PagedAsync<Item>(where: x => x.Age > 20, orderBy: x => x.Age, orderDirection: OrderDirection.Descending);
         Assert.Equal(["c", "a"], typed.Items!.Select(x => x.Id));
         Assert.Equal(2, typed.TotalItemsCount);
+
+        var rest = await _repository.PagedAsync(select: x => x.Id, pagingOptions: new PagingOptions { Offset = 1 }, orderBy: x => x.Age);
+        Assert.Equal(["a", "c"], rest.Items!);
     }
 
     [Fact]
@@ -73,7 +76,7 @@ public class RepositoryAsyncTests : DatabaseTest
 
     [Fact]
     public Task Transaction_commits_and_rolls_back_when_the_action_throws() =>
-        AssertTransactionCommitsAndRollsBack(_repository.TransactionAsync);
+        AssertTransactionCommitsAndRollsBack(_repository.TransactionAsync, item => _repository.CreateAsync(item));
 
     [Fact]
     public async Task Soft_deletes_by_id_condition_and_items()
@@ -87,6 +90,9 @@ public class RepositoryAsyncTests : DatabaseTest
         Assert.Equal(0, (await _repository.PagedAsync()).TotalItemsCount);
         Assert.Null(await _repository.GetByIdAsync("a"));
         Assert.Null(await _repository.GetFirstOrDefaultAsync());
+        Assert.Null(await _repository.GetFirstOrDefaultAsync(x => x.Id == "a"));
+        Assert.Null(await _repository.GetSingleOrDefaultAsync(x => x.Id == "a"));
+        Assert.Equal(0, await _repository.GetCountAsync());
         Assert.Equal(3, (await _repository.GetAsync(getSoftDeleted: true)).Count);
         Assert.Equal(["a", "b", "c"], StoredIds());
     }

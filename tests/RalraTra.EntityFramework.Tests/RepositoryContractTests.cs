@@ -35,6 +35,9 @@ public abstract class RepositoryContractTests : DatabaseTest
         var filtered = await Repository.PagedAsync(where: x => x.Age >= 30, pagingOptions: new PagingOptions { Offset = 0, Limit = 5 });
         Assert.Equal(["a", "c"], filtered.Items!.Select(x => x.Id).Order());
         Assert.Equal(2, filtered.TotalItemsCount);
+
+        Assert.Equal(2, Repository.Paged(pagingOptions: new PagingOptions { Offset = 1 }).Items!.Count());
+        Assert.Equal(2, (await Repository.PagedAsync(pagingOptions: new PagingOptions { Offset = 1 })).Items!.Count());
     }
 
     [Fact]
@@ -72,17 +75,16 @@ public abstract class RepositoryContractTests : DatabaseTest
     [Fact]
     public async Task Transaction_commits_and_rolls_back_when_the_action_throws()
     {
-        await AssertTransactionCommitsAndRollsBack(Repository.TransactionAsync);
+        await AssertTransactionCommitsAndRollsBack(Repository.TransactionAsync, item => Repository.CreateAsync(item));
 
-        Repository.Transaction(() => { Db.Items.Add(NewItem("f")); Db.SaveChanges(); });
+        Repository.Transaction(() => { Db.Items.Add(NewItem("g")); Db.SaveChanges(); Repository.Delete("a"); });
         Assert.Throws<InvalidOperationException>(() => Repository.Transaction(() =>
         {
-            Db.Items.Add(NewItem("g"));
-            Db.SaveChanges();
+            Repository.Create(NewItem("h"));
             throw new InvalidOperationException();
         }));
 
-        Assert.Equal(["a", "b", "c", "d", "f"], StoredIds());
+        Assert.Equal(["b", "c", "d", "e", "g"], StoredIds());
     }
 
     [Fact]
@@ -98,6 +100,8 @@ public abstract class RepositoryContractTests : DatabaseTest
         Assert.Empty(Repository.GetQueryable());
         Assert.Null(Repository.GetById("a"));
         Assert.Equal(0, Repository.Paged().TotalItemsCount);
+        Assert.Equal(0, Repository.GetCount());
+        Assert.Equal(0, await Repository.GetCountAsync());
         Assert.Equal(3, Repository.Get(getSoftDeleted: true).Count);
         Assert.Equal(3, (await Repository.PagedAsync(getSoftDeleted: true)).TotalItemsCount);
         Assert.Equal(["a", "b", "c"], StoredIds());
@@ -115,10 +119,13 @@ public abstract class RepositoryContractTests : DatabaseTest
     }
 
     [Fact]
-    public async Task Empty_id_soft_deletes_nothing_unknown_id_finds_null_and_a_page_past_the_end_is_empty()
+    public async Task Empty_id_or_items_delete_nothing_unknown_id_finds_null_and_a_page_past_the_end_is_empty()
     {
         Repository.SoftDelete("");
         await Repository.SoftDeleteAsync("");
+        Repository.Delete("");
+        Repository.Delete(Array.Empty<Item>());
+        await Repository.DeleteAsync(Array.Empty<Item>());
         Assert.Equal(3, Repository.Get().Count);
 
         Assert.Null(Repository.GetById("zz"));

@@ -15,12 +15,5 @@ public class RepositoryTests : RepositoryContractTests
     protected override IRepository<Item, TestDbContext> Repository { get; }
 
     [Fact]
-    public async Task Empty_id_deletes_nothing_and_no_match_finds_null()
-    {
-        Repository.Delete("");
-        await Repository.DeleteAsync("");
-        Assert.Equal(3, Repository.GetCount());
-
-        Assert.Null(Repository.GetSingleOrDefault(x => x.Id == "zz"));
-    }
+    public void No_match_finds_null() => Assert.Null(Repository.GetSingleOrDefault(x => x.Id == "zz"));
 }

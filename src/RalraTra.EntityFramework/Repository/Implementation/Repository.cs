@@ -132,7 +132,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
             if (pagingOptions != null)
             {
-                dbQuery = dbQuery.Skip(pagingOptions.Offset.GetValueOrDefault()).Take(pagingOptions.Limit.GetValueOrDefault());
+                dbQuery = dbQuery.Skip(pagingOptions.Offset.GetValueOrDefault()).Take(pagingOptions.Limit.GetValueOrDefault(int.MaxValue));
             }
 
             if (!trackable)
@@ -189,7 +189,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
             if (pagingOptions != null)
             {
-                dbQuery = dbQuery.Skip(pagingOptions.Offset.GetValueOrDefault()).Take(pagingOptions.Limit.GetValueOrDefault());
+                dbQuery = dbQuery.Skip(pagingOptions.Offset.GetValueOrDefault()).Take(pagingOptions.Limit.GetValueOrDefault(int.MaxValue));
             }
 
             if (!trackable)
@@ -411,11 +411,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
         try
         {
             var count = 0;
-            IQueryable<EntityType> dbQuery = _db.Set<EntityType>().AsQueryable();
+            IQueryable<EntityType> dbQuery = _db.Set<EntityType>().Where(x => !x.IsDeleted);
 
             if (where != null)
             {
-                dbQuery = _db.Set<EntityType>().AsQueryable().Where(where);
+                dbQuery = dbQuery.Where(where);
             }
 
             count = dbQuery.Count();
@@ -432,11 +432,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     {
         try
         {
-            IQueryable<EntityType> dbQuery = _db.Set<EntityType>().AsQueryable();
+            IQueryable<EntityType> dbQuery = _db.Set<EntityType>().Where(x => !x.IsDeleted);
 
             if (where != null)
             {
-                dbQuery = _db.Set<EntityType>().AsQueryable().Where(where);
+                dbQuery = dbQuery.Where(where);
             }
 
             return await dbQuery.CountAsync();
@@ -452,7 +452,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
     public virtual void Create(params EntityType[] items)
     {
-        using var commit = _db.Database.BeginTransaction();
+        using var commit = _db.Database.CurrentTransaction is null ? _db.Database.BeginTransaction() : null;
         try
         {
             foreach (var item in items)
@@ -461,11 +461,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 _db.SaveChanges();
             }
 
-            commit.Commit();
+            commit?.Commit();
         }
         catch (Exception ex)
         {
-            commit.Rollback();
+            commit?.Rollback();
             throw ex;
         }
 
@@ -473,7 +473,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
     public virtual async Task CreateAsync(params EntityType[] items)
     {
-        using var commit = await _db.Database.BeginTransactionAsync();
+        using var commit = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
         try
         {
             foreach (var item in items)
@@ -482,11 +482,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 await _db.SaveChangesAsync();
             }
 
-            await commit.CommitAsync();
+            if (commit != null) await commit.CommitAsync();
         }
         catch (Exception ex)
         {
-            await commit.RollbackAsync();
+            if (commit != null) await commit.RollbackAsync();
             throw ex;
         }
 
@@ -497,7 +497,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
     public virtual void Update(params EntityType[] items)
     {
-        using var commit = _db.Database.BeginTransaction();
+        using var commit = _db.Database.CurrentTransaction is null ? _db.Database.BeginTransaction() : null;
         try
         {
             foreach (var item in items)
@@ -507,11 +507,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 _db.SaveChanges();
             }
 
-            commit.Commit();
+            commit?.Commit();
         }
         catch (Exception ex)
         {
-            commit.Rollback();
+            commit?.Rollback();
             throw ex;
         }
 
@@ -519,7 +519,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
     public virtual async Task UpdateAsync(params EntityType[] items)
     {
-        using var commit = await _db.Database.BeginTransactionAsync();
+        using var commit = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
         try
         {
             foreach (var item in items)
@@ -529,11 +529,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 await _db.SaveChangesAsync();
             }
 
-            await commit.CommitAsync();
+            if (commit != null) await commit.CommitAsync();
         }
         catch (Exception ex)
         {
-            await commit.RollbackAsync();
+            if (commit != null) await commit.RollbackAsync();
             throw ex;
         }
 
@@ -584,7 +584,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
     public virtual void SoftDelete(string? id = default, Expression<Func<EntityType, bool>>? where = default, params EntityType[] items)
     {
-        using var commit = _db.Database.BeginTransaction();
+        using var commit = _db.Database.CurrentTransaction is null ? _db.Database.BeginTransaction() : null;
         try
         {
             var query = _db.Set<EntityType>();
@@ -632,18 +632,18 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 }
             }
 
-            commit.Commit(); // İşlemler tamamlandığında commit
+            commit?.Commit(); // İşlemler tamamlandığında commit
         }
         catch (Exception ex)
         {
-            commit.Rollback();
+            commit?.Rollback();
             throw ex;
         }
     }
 
     public virtual async Task SoftDeleteAsync(string? id = default, Expression<Func<EntityType, bool>>? where = default, params EntityType[] items)
     {
-        using var commit = await _db.Database.BeginTransactionAsync();
+        using var commit = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
         try
         {
             var query = _db.Set<EntityType>();
@@ -691,11 +691,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 }
             }
 
-            await commit.CommitAsync(); // İşlemler tamamlandığında commit
+            if (commit != null) await commit.CommitAsync(); // İşlemler tamamlandığında commit
         }
         catch (Exception)
         {
-            await commit.RollbackAsync();
+            if (commit != null) await commit.RollbackAsync();
             throw;
         }
     }
@@ -714,7 +714,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
     public virtual void Delete(string? id = default, Expression<Func<EntityType, bool>>? where = default, params EntityType[] items)
     {
-        using var commit = _db.Database.BeginTransaction();
+        using var commit = _db.Database.CurrentTransaction is null ? _db.Database.BeginTransaction() : null;
         try
         {
             var query = _db.Set<EntityType>();
@@ -762,18 +762,18 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 }
             }
 
-            commit.Commit(); // İşlemler tamamlandığında commit
+            commit?.Commit(); // İşlemler tamamlandığında commit
         }
         catch (Exception)
         {
-            commit.Rollback();
+            commit?.Rollback();
             throw;
         }
     }
 
     public virtual async Task DeleteAsync(string? id = default, Expression<Func<EntityType, bool>>? where = default, params EntityType[] items)
     {
-        using var commit = await _db.Database.BeginTransactionAsync();
+        using var commit = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
         try
         {
             var query = _db.Set<EntityType>();
@@ -821,11 +821,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 }
             }
 
-            await commit.CommitAsync(); // İşlemler tamamlandığında commit
+            if (commit != null) await commit.CommitAsync(); // İşlemler tamamlandığında commit
         }
         catch (Exception)
         {
-            await commit.RollbackAsync();
+            if (commit != null) await commit.RollbackAsync();
             throw;
         }
     }

@@ -83,7 +83,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                 FilterSoftDeleted(GetQueryable(include, trackable), getSoftDeleted)
                     .Where(where ?? (x => true))
                     .OrderIt<EntityType, ModelType>(sortOptions?.OrderBy, sortOptions?.Ascending ?? true)
-                    .Select(select)
+                    .Select(select ?? (x => _mapper.Map<TResult>(x)))
                     .ToList()
             );
         }
@@ -323,7 +323,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
         {
             try
             {
-                IQueryable<EntityType> query = _db.Set<EntityType>().AsNoTracking().AsQueryable();
+                IQueryable<EntityType> query = FilterSoftDeleted(_db.Set<EntityType>().AsNoTracking().AsQueryable(), false);
                 if (where != null)
                 {
                     query = query.Where(where).AsQueryable();
@@ -348,7 +348,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
         {
             ModelType model = null;
             List<ModelType> result = new List<ModelType>();
-            using IDbContextTransaction transaction = await _db.Database.BeginTransactionAsync();
+            using IDbContextTransaction transaction = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
             try
             {
@@ -368,13 +368,13 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                     }
                 }
 
-                await transaction.CommitAsync();
+                if (transaction != null) await transaction.CommitAsync();
 
                 return await Task.FromResult(result);
             }
             catch (Exception)
             {
-                await transaction.RollbackAsync();
+                if (transaction != null) await transaction.RollbackAsync();
                 throw;
             }
         }
@@ -392,7 +392,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
         {
             ModelType model = null;
             List<ModelType> result = new List<ModelType>();
-            using IDbContextTransaction transaction = await _db.Database.BeginTransactionAsync();
+            using IDbContextTransaction transaction = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
             try
             {
@@ -417,13 +417,13 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                     }
                 }
 
-                await transaction.CommitAsync();
+                if (transaction != null) await transaction.CommitAsync();
 
                 return await Task.FromResult(result);
             }
             catch (Exception)
             {
-                await transaction.RollbackAsync();
+                if (transaction != null) await transaction.RollbackAsync();
                 throw;
             }
         }
@@ -475,7 +475,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
         {
             ModelType model = null;
             List<ModelType> result = new List<ModelType>();
-            using IDbContextTransaction transaction = await _db.Database.BeginTransactionAsync();
+            using IDbContextTransaction transaction = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
             try
             {
@@ -490,7 +490,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                             SetPropertyValueIfExists(item, "IsDeleted", true);
                         }
 
-                        _db.Entry(item).State = EntityState.Modified;
+                        _db.Entry(item).State = IsSoftDeletable ? EntityState.Modified : EntityState.Deleted;
                         await _db.SaveChangesAsync();
 
                         model = _mapper.Map<ModelType>(item);
@@ -521,7 +521,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                             {
                                 SetPropertyValueIfExists(item, "IsDeleted", true);
                             }
-                            _db.Entry(item).State = EntityState.Modified;
+                            _db.Entry(item).State = IsSoftDeletable ? EntityState.Modified : EntityState.Deleted;
                             await _db.SaveChangesAsync();
                             model = _mapper.Map<ModelType>(item);
                             if (model != null)
@@ -532,13 +532,13 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                     }
                 }
 
-                await transaction.CommitAsync();
+                if (transaction != null) await transaction.CommitAsync();
 
                 return await Task.FromResult(result);
             }
             catch (Exception)
             {
-                await transaction.RollbackAsync();
+                if (transaction != null) await transaction.RollbackAsync();
                 throw;
             }
         }
@@ -553,7 +553,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
         ///  created this method to allow addressing method thru delegate
         public virtual async Task<ModelType> DeleteAsync(string itemId) =>
             (await DeleteAsync(itemId, null))
-                .First();
+                .FirstOrDefault();
 
         /// <summary>
         /// Delete object in the database
@@ -591,7 +591,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
             params EntityType[] items
         )
         {
-            using IDbContextTransaction transaction = await _db.Database.BeginTransactionAsync();
+            using IDbContextTransaction transaction = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
             try
             {
@@ -641,13 +641,13 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                         }
                     }
                 }
-                await transaction.CommitAsync();
+                if (transaction != null) await transaction.CommitAsync();
 
                 return await Task.FromResult(true);
             }
             catch (Exception)
             {
-                await transaction.RollbackAsync();
+                if (transaction != null) await transaction.RollbackAsync();
                 throw;
             }
         }

@@ -110,7 +110,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
           : query.AsQueryable().Where(where);
         itemCount = query.Where(where).Count();
       }
-      if (pagingOptions != null) query = query.Skip(pagingOptions.Offset ?? default).Take(pagingOptions.Limit ?? default);
+      if (pagingOptions != null) query = query.Skip(pagingOptions.Offset ?? default).Take(pagingOptions.Limit ?? int.MaxValue);
       if (!trackable) query = query.AsNoTracking();
       items = select != null ? query.ToList().Select(select).ToList() : query.ToList();
       return new PagedResult<EntityType>
@@ -153,7 +153,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
           : query.AsQueryable().Where(where);
         itemCount = await query.Where(where).CountAsync();
       }
-      if (pagingOptions != null) query = query.Skip(pagingOptions.Offset ?? default).Take(pagingOptions.Limit ?? default);
+      if (pagingOptions != null) query = query.Skip(pagingOptions.Offset ?? default).Take(pagingOptions.Limit ?? int.MaxValue);
       if (!trackable) query = query.AsNoTracking();
       items = select != null ? (await query.ToListAsync()).Select(select).ToList() : await query.ToListAsync();
       return new PagedResult<EntityType>
@@ -316,7 +316,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     try
     {
       int itemCount = 0;
-      var items = _db.Set<EntityType>().AsQueryable();
+      var items = _db.Set<EntityType>().Where(x => !x.IsDeleted);
       if (where != null)
       {
         items = items.AsQueryable().Where(where);
@@ -334,7 +334,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
   {
     try
     {
-      var items = _db.Set<EntityType>().AsQueryable();
+      var items = _db.Set<EntityType>().Where(x => !x.IsDeleted);
       if (where != null) items = items.AsQueryable().Where(where);
       return await items.CountAsync();
     }
@@ -346,7 +346,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
   public virtual void Create(params EntityType[] items)
   {
-    using var tran = _db.Database.BeginTransaction();
+    using var tran = _db.Database.CurrentTransaction is null ? _db.Database.BeginTransaction() : null;
 
     try
     {
@@ -356,18 +356,18 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
         _db.SaveChanges();
       }
 
-      tran.Commit();
+      tran?.Commit();
     }
     catch (Exception)
     {
-      tran.Rollback();
+      tran?.Rollback();
       throw;
     }
   }
 
   public virtual async Task CreateAsync(params EntityType[] items)
   {
-    using var tran = await _db.Database.BeginTransactionAsync();
+    using var tran = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
     try
     {
@@ -377,18 +377,18 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
         await _db.SaveChangesAsync();
       }
 
-      await tran.CommitAsync();
+      if (tran != null) await tran.CommitAsync();
     }
     catch (Exception)
     {
-      await tran.RollbackAsync();
+      if (tran != null) await tran.RollbackAsync();
       throw;
     }
   }
 
   public virtual void Update(params EntityType[] items)
   {
-    using var tran = _db.Database.BeginTransaction();
+    using var tran = _db.Database.CurrentTransaction is null ? _db.Database.BeginTransaction() : null;
 
     try
     {
@@ -399,18 +399,18 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
         _db.SaveChanges();
       }
 
-      tran.Commit();
+      tran?.Commit();
     }
     catch (Exception)
     {
-      tran.Rollback();
+      tran?.Rollback();
       throw;
     }
   }
 
   public async virtual Task UpdateAsync(params EntityType[] items)
   {
-    using var tran = await _db.Database.BeginTransactionAsync();
+    using var tran = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
     try
     {
       foreach (var item in items)
@@ -420,11 +420,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
         await _db.SaveChangesAsync();
       }
 
-      await tran.CommitAsync();
+      if (tran != null) await tran.CommitAsync();
     }
     catch (Exception)
     {
-      await tran.RollbackAsync();
+      if (tran != null) await tran.RollbackAsync();
       throw;
     }
   }
@@ -466,7 +466,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
   public virtual void SoftDelete(string id = null, Expression<Func<EntityType, bool>> where = null, params EntityType[] items)
   {
-    using var tran = _db.Database.BeginTransaction();
+    using var tran = _db.Database.CurrentTransaction is null ? _db.Database.BeginTransaction() : null;
     try
     {
       var query = _db.Set<EntityType>();
@@ -499,18 +499,18 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
           }
         }
       }
-      tran.Commit();
+      tran?.Commit();
     }
     catch (Exception)
     {
-      tran.Rollback();
+      tran?.Rollback();
       throw;
     }
   }
 
   public virtual async Task SoftDeleteAsync(string id = null, Expression<Func<EntityType, bool>> where = null, params EntityType[] items)
   {
-    using var tran = await _db.Database.BeginTransactionAsync();
+    using var tran = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
     try
     {
       var query = _db.Set<EntityType>();
@@ -543,11 +543,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
           }
         }
       }
-      await tran.CommitAsync();
+      if (tran != null) await tran.CommitAsync();
     }
     catch (Exception)
     {
-      await tran.RollbackAsync();
+      if (tran != null) await tran.RollbackAsync();
       throw;
     }
   }
@@ -584,7 +584,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
   public virtual void Delete(string id = null, Expression<Func<EntityType, bool>> where = null, params EntityType[] items)
   {
-    using var tran = _db.Database.BeginTransaction();
+    using var tran = _db.Database.CurrentTransaction is null ? _db.Database.BeginTransaction() : null;
     try
     {
       var query = _db.Set<EntityType>();
@@ -599,7 +599,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
       }
       else
       {
-        var searchExpression = where ?? (x => true);
+        var searchExpression = where ?? (x => false);
         List<EntityType> items1 = null;
         if (!string.IsNullOrEmpty(id))
         {
@@ -621,25 +621,25 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
         }
       }
 
-      tran.Commit();
+      tran?.Commit();
     }
     catch (Exception)
     {
-      tran.Rollback();
+      tran?.Rollback();
       throw;
     }
   }
 
   public virtual async Task DeleteAsync(string id = null, Expression<Func<EntityType, bool>> where = null, params EntityType[] items)
   {
-    using var tran = await _db.Database.BeginTransactionAsync();
+    using var tran = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
     try
     {
       var query = _db.Set<EntityType>();
       if (items.Length == 0)
       {
-        var searchExpression = where ?? (x => true);
+        var searchExpression = where ?? (x => false);
         List<EntityType> items1 = null;
         if (!string.IsNullOrEmpty(id))
         {
@@ -668,11 +668,11 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
         }
         await _db.SaveChangesAsync();
       }
-      await tran.CommitAsync();
+      if (tran != null) await tran.CommitAsync();
     }
     catch (Exception)
     {
-      await tran.RollbackAsync();
+      if (tran != null) await tran.RollbackAsync();
       throw;
     }
   }

@@ -128,9 +128,9 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                 var projectionRes = new List<TResult>();
                 if (projectionres is not null && projectionres?.Count > 0)
                 {
-                    foreach (TResult item in projectionres)
+                    foreach (var item in projectionres)
                     {
-                        projectionRes.Add(item);
+                        projectionRes.Add(item is TResult result ? result : _mapper.Map<TResult>(item));
                     }
                 }
                 return projectionRes;
@@ -210,7 +210,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                 {
                     queryable = queryable.AsQueryable()
                         .Skip(pagingOptions.Offset ?? 0)
-                        .Take(pagingOptions.Limit ?? 0);
+                        .Take(pagingOptions.Limit ?? int.MaxValue);
                 }
 
                 // apply required object selection and converstion
@@ -254,7 +254,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                 var projectedRes = await PagedAsync(include, where, select, pagingOptions, orderBy, orderDirection, trackable, getSoftDeleted);
                 return new PagedResult<TResult>
                 {
-                    Items = projectedRes.Items?.Select(item => (TResult)item),
+                    Items = projectedRes.Items?.Select(item => item is TResult result ? result : _mapper.Map<TResult>(item)),
                     Limit = pagingOptions is not null ? pagingOptions.Limit : null,
                     Offset = pagingOptions is not null ? pagingOptions.Offset : null,
                     ItemsCount = projectedRes.Items?.Count(),
@@ -296,7 +296,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                             .Where(x => ((ISoftDeletable)x).IsDeleted == false);
                     else
                         queryable = queryable.AsQueryable()
-                            .Where(where);
+                            .Where(x => ((ISoftDeletable)x).IsDeleted == false).Where(where);
                 }
                 else
                 {
@@ -345,7 +345,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                     else
                     {
                         queryable = queryable.AsQueryable()
-                            .Where(where);
+                            .Where(x => ((ISoftDeletable)x).IsDeleted == false).Where(where);
                     }
                 }
                 else
@@ -376,7 +376,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
         {
             try
             {
-                using var transaction = await _db.Database.BeginTransactionAsync();
+                using var transaction = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
                 try
                 {
@@ -386,11 +386,11 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                         await _db.SaveChangesAsync();
                     }
                     
-                    await transaction.CommitAsync();
+                    if (transaction != null) await transaction.CommitAsync();
                 }
                 catch (Exception)
                 {
-                    await transaction.RollbackAsync();
+                    if (transaction != null) await transaction.RollbackAsync();
                     throw;
                 }
             }
@@ -409,7 +409,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
         {
             try
             {
-                using var transaction = await _db.Database.BeginTransactionAsync();
+                using var transaction = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
                 try
                 {
@@ -423,11 +423,11 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                         await _db.SaveChangesAsync();
                     }
 
-                    await transaction.CommitAsync();
+                    if (transaction != null) await transaction.CommitAsync();
                 }
                 catch (Exception)
                 {
-                    await transaction.RollbackAsync();
+                    if (transaction != null) await transaction.RollbackAsync();
                     throw;
                 }
             }
@@ -468,7 +468,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
             Expression<Func<EntityType, bool>>? where = null,
             params EntityType[] items)
         {
-            using var transaction = await _db.Database.BeginTransactionAsync();
+            using var transaction = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
             try
             {
@@ -507,11 +507,11 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                         }
                     }
                 }
-                await transaction.CommitAsync();
+                if (transaction != null) await transaction.CommitAsync();
             }
             catch (Exception)
             {
-                await transaction.RollbackAsync();
+                if (transaction != null) await transaction.RollbackAsync();
                 throw;
             }
         }
@@ -549,7 +549,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
             {
                 var query = _db.Set<EntityType>();
 
-                using var transaction = await _db.Database.BeginTransactionAsync();
+                using var transaction = _db.Database.CurrentTransaction is null ? await _db.Database.BeginTransactionAsync() : null;
 
                 try
                 {
@@ -589,11 +589,11 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                             }
                         }
                     }
-                    await transaction.CommitAsync();
+                    if (transaction != null) await transaction.CommitAsync();
                 }
                 catch (Exception)
                 {
-                    await transaction.RollbackAsync();
+                    if (transaction != null) await transaction.RollbackAsync();
                     throw;
                 }
             }
@@ -699,6 +699,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                 var queryable = _db.Set<EntityType>().AsNoTracking().AsQueryable();
 
                 // apply filter
+                if (ImplementsSoftDeletable()) queryable = queryable.Where(x => ((ISoftDeletable)x).IsDeleted == false);
                 if (where is not null) queryable = queryable.Where(where);
 
                 // return count
