@@ -98,8 +98,8 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                 }
 
                 // apply required object selection and converstion
-                var itemssQuery = select is not null ? queryable.Select(select) : queryable;
-                var itemsList = await Task.FromResult(itemssQuery.ToList());
+                var itemsQuery = select is not null ? queryable.Select(select) : queryable;
+                var itemsList = await Task.FromResult(itemsQuery.ToList());
 
                 return itemsList;
             }
@@ -124,16 +124,16 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
         {
             try
             {
-                var projectionres = await this.GetAsync(include, where, select, orderBy, orderDirection, trackable, getSoftDeleted);
-                var projectionRes = new List<TResult>();
-                if (projectionres is not null && projectionres?.Count > 0)
+                var projectedRes = await this.GetAsync(include, where, select, orderBy, orderDirection, trackable, getSoftDeleted);
+                var results = new List<TResult>();
+                if (projectedRes is not null && projectedRes?.Count > 0)
                 {
-                    foreach (var item in projectionres)
+                    foreach (var item in projectedRes)
                     {
-                        projectionRes.Add(item is TResult result ? result : _mapper.Map<TResult>(item));
+                        results.Add(item is TResult result ? result : _mapper.Map<TResult>(item));
                     }
                 }
-                return projectionRes;
+                return results;
             }
             catch (Exception)
             {
@@ -259,7 +259,7 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                     Offset = pagingOptions is not null ? pagingOptions.Offset : null,
                     ItemsCount = projectedRes.Items?.Count(),
                     TotalItemsCount = projectedRes.TotalItemsCount,
-                }; ;
+                };
             }
             catch (Exception)
             {
@@ -356,9 +356,6 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                 }
 
                 //  return single or default object
-                if (where is not null)
-                    return await queryable.AsQueryable().FirstOrDefaultAsync()!;
-
                 return await queryable.AsQueryable().FirstOrDefaultAsync()!;
             }
             catch (Exception)
@@ -441,17 +438,17 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
         #region TRANSACTION
         public virtual async Task TransactionAsync(Func<DbContextType, Task> action = null)
         {
-            using (var comit = await _db.Database.BeginTransactionAsync())
+            using (var transaction = await _db.Database.BeginTransactionAsync())
             {
                 try
                 {
                     if (action != null) await action(_db);
-                    await comit.CommitAsync();
+                    await transaction.CommitAsync();
                     _db.ClearChanges();
                 }
                 catch (Exception)
                 {
-                    await comit.RollbackAsync();
+                    await transaction.RollbackAsync();
                     throw;
                 }
             }
@@ -496,8 +493,8 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                     if (whereExpression is not null)
                     {
                         // marks the items as delete in the context
-                        var itemToDeletePredicate = await query.Where(whereExpression).ToListAsync();
-                        foreach (var item in itemToDeletePredicate)
+                        var itemsToDelete = await query.Where(whereExpression).ToListAsync();
+                        foreach (var item in itemsToDelete)
                         {
                             if (item is ISoftDeletable)
                                 SetPropertyValueIfExists(item, nameof(ISoftDeletable.IsDeleted), true);
@@ -577,8 +574,8 @@ namespace RalraTra.EntityFramework.Repository.V2.Implementation
                         if (whereExpression is not null && items is not null)
                         {
                             // marks the items as delete in the context
-                            var itemToDeletePredicate = await query.Where(whereExpression).ToListAsync();
-                            foreach (var item in itemToDeletePredicate)
+                            var itemsToDelete = await query.Where(whereExpression).ToListAsync();
+                            foreach (var item in itemsToDelete)
                             {
                                 if (ImplementsEntity(item))
                                     _db.DetachLocalObject(item, $"{GetPropertyValueIfExists(item, nameof(IEntity<string>.Id))}");
