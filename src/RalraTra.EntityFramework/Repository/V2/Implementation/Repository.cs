@@ -209,7 +209,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
       if (!trackable) query = query.AsNoTracking();
 
-      EntityType item = where != null ? await query.FirstOrDefaultAsync() : await query.FirstOrDefaultAsync();
+      EntityType item = await query.FirstOrDefaultAsync();
 
       if (item == null) item = Activator.CreateInstance<EntityType>();
       return item;
@@ -256,7 +256,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
 
       if (!trackable) query = query.AsNoTracking();
 
-      return where != null ? await query.FirstOrDefaultAsync() : await query.FirstOrDefaultAsync();
+      return await query.FirstOrDefaultAsync();
     }
     catch (Exception)
     {
@@ -290,8 +290,8 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     try
     {
       var items = _db.Set<EntityType>();
-      bool result(dynamic x) => x.Id == id;
-      return items.AsNoTracking().Where(x => !x.IsDeleted).FirstOrDefault(result);
+      bool hasId(dynamic x) => x.Id == id;
+      return items.AsNoTracking().Where(x => !x.IsDeleted).FirstOrDefault(hasId);
     }
     catch (Exception)
     {
@@ -315,14 +315,12 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
   {
     try
     {
-      int itemCount = 0;
       var items = _db.Set<EntityType>().Where(x => !x.IsDeleted);
       if (where != null)
       {
         items = items.AsQueryable().Where(where);
       }
-      itemCount = items.Count();
-      return itemCount;
+      return items.Count();
     }
     catch (Exception)
     {
@@ -485,7 +483,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
         if (!string.IsNullOrEmpty(id))
         {
           var parameter = Expression.Parameter(typeof(EntityType), "x");
-          searchExpression = Expression.Lambda<Func<EntityType, bool>>(Expression.Equal(Expression.Property(parameter, nameof(IEntity<string>.Id)), Expression.Constant(id)), parameter); ;
+          searchExpression = Expression.Lambda<Func<EntityType, bool>>(Expression.Equal(Expression.Property(parameter, nameof(IEntity<string>.Id)), Expression.Constant(id)), parameter);
         }
         else searchExpression = where;
         if (searchExpression != null)
@@ -529,7 +527,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
         if (!string.IsNullOrEmpty(id))
         {
           var parameter = Expression.Parameter(typeof(EntityType), "x");
-          searchExpression = Expression.Lambda<Func<EntityType, bool>>(Expression.Equal(Expression.Property(parameter, nameof(IEntity<string>.Id)), Expression.Constant(id)), parameter); ;
+          searchExpression = Expression.Lambda<Func<EntityType, bool>>(Expression.Equal(Expression.Property(parameter, nameof(IEntity<string>.Id)), Expression.Constant(id)), parameter);
         }
         else searchExpression = where;
         if (searchExpression != null)
@@ -600,18 +598,18 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
       else
       {
         var searchExpression = where ?? (x => false);
-        List<EntityType> items1 = null;
+        List<EntityType> itemsToDelete = null;
         if (!string.IsNullOrEmpty(id))
         {
           var parameter = Expression.Parameter(typeof(EntityType), "x");
-          searchExpression = Expression.Lambda<Func<EntityType, bool>>(Expression.Equal(Expression.Property(parameter, nameof(IEntity<string>.Id)), Expression.Constant(id)), parameter); ;
+          searchExpression = Expression.Lambda<Func<EntityType, bool>>(Expression.Equal(Expression.Property(parameter, nameof(IEntity<string>.Id)), Expression.Constant(id)), parameter);
         }
 
-        items1 = query.Where(searchExpression).ToList();
+        itemsToDelete = query.Where(searchExpression).ToList();
 
-        if (items1.Count > 0)
+        if (itemsToDelete.Count > 0)
         {
-          foreach (var item in items1)
+          foreach (var item in itemsToDelete)
           {
             _db.DetachLocal(item, item.Id);
             _db.Entry(item).State = EntityState.Deleted;
@@ -640,18 +638,18 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
       if (items.Length == 0)
       {
         var searchExpression = where ?? (x => false);
-        List<EntityType> items1 = null;
+        List<EntityType> itemsToDelete = null;
         if (!string.IsNullOrEmpty(id))
         {
           var parameter = Expression.Parameter(typeof(EntityType), "x");
-          searchExpression = Expression.Lambda<Func<EntityType, bool>>(Expression.Equal(Expression.Property(parameter, nameof(IEntity<string>.Id)), Expression.Constant(id)), parameter); ;
+          searchExpression = Expression.Lambda<Func<EntityType, bool>>(Expression.Equal(Expression.Property(parameter, nameof(IEntity<string>.Id)), Expression.Constant(id)), parameter);
         }
 
-        items1 = await query.Where(searchExpression).ToListAsync();
+        itemsToDelete = await query.Where(searchExpression).ToListAsync();
 
-        if (items1.Count > 0)
+        if (itemsToDelete.Count > 0)
         {
-          foreach (var item in items1)
+          foreach (var item in itemsToDelete)
           {
             _db.DetachLocal(item, item.Id);
             _db.Entry(item).State = EntityState.Deleted;
