@@ -52,8 +52,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 query = query.AsNoTracking();
             }
 
-            var result = select != null ? query.Select(select).ToList() : query.ToList();
-            return result;
+            return select != null ? query.Select(select).ToList() : query.ToList();
         }
         catch (Exception)
         {
@@ -93,8 +92,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
             }
 
 
-            var result = select != null ? (await dbQuery.ToListAsync()).Select(select).ToList() : await dbQuery.ToListAsync();
-            return result;
+            return select != null ? (await dbQuery.ToListAsync()).Select(select).ToList() : await dbQuery.ToListAsync();
         }
         catch (Exception ex)
         {
@@ -220,7 +218,6 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     {
         try
         {
-            var result = default(EntityType);
             IQueryable<EntityType> dbQuery = _db.Set<EntityType>().AsQueryable();
 
             if (include != null)
@@ -235,8 +232,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 dbQuery = dbQuery.AsNoTracking();
             }
 
-            result = where != null ? dbQuery.FirstOrDefault(where) : dbQuery.FirstOrDefault();
-            return result;
+            return where != null ? dbQuery.FirstOrDefault(where) : dbQuery.FirstOrDefault();
         }
         catch (Exception ex)
         {
@@ -252,7 +248,6 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     {
         try
         {
-            var result = default(EntityType);
             IQueryable<EntityType> dbQuery = _db.Set<EntityType>().AsQueryable();
 
             if (include != null)
@@ -267,9 +262,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 dbQuery = dbQuery.AsNoTracking();
             }
 
-            result = where != null ? await dbQuery.FirstOrDefaultAsync(where) : await dbQuery.FirstOrDefaultAsync();
-
-            return result;
+            return where != null ? await dbQuery.FirstOrDefaultAsync(where) : await dbQuery.FirstOrDefaultAsync();
         }
         catch (Exception ex)
         {
@@ -284,7 +277,6 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     {
         try
         {
-            var result = default(EntityType);
             IQueryable<EntityType> dbQuery = _db.Set<EntityType>();
 
             if (include != null)
@@ -299,9 +291,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 dbQuery = dbQuery.AsNoTracking();
             }
 
-            result = where != null ? dbQuery.FirstOrDefault(where) : dbQuery.FirstOrDefault();
-
-            return result;
+            return where != null ? dbQuery.FirstOrDefault(where) : dbQuery.FirstOrDefault();
         }
         catch (Exception ex)
         {
@@ -316,7 +306,6 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     {
         try
         {
-            var result = default(EntityType);
             IQueryable<EntityType> dbQuery = _db.Set<EntityType>();
 
             if (include != null)
@@ -336,9 +325,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 dbQuery = dbQuery.AsNoTracking();
             }
 
-            result = where != null ? await dbQuery.FirstOrDefaultAsync() : await dbQuery.FirstOrDefaultAsync();
-            
-            return result;
+            return await dbQuery.FirstOrDefaultAsync();
 
         }
         catch (Exception ex)
@@ -379,10 +366,8 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     {
         try
         {
-            var result = default(EntityType);
             IQueryable<EntityType> dbQuery = _db.Set<EntityType>();
-            result = dbQuery.Where(x => !x.IsDeleted).AsNoTracking().Where(x => x.Id == id).FirstOrDefault();
-            return result!;
+            return dbQuery.Where(x => !x.IsDeleted).AsNoTracking().Where(x => x.Id == id).FirstOrDefault()!;
         }
         catch (Exception ex)
         {
@@ -394,11 +379,9 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     {
         try
         {
-            var result = default(EntityType);
             IQueryable<EntityType> dbQuery = _db.Set<EntityType>().AsQueryable();
             dbQuery = dbQuery.Where(x => !x.IsDeleted && x.Id == id).AsNoTracking();
-            result = await dbQuery.FirstOrDefaultAsync();
-            return result!;
+            return (await dbQuery.FirstOrDefaultAsync())!;
         }
         catch (Exception ex)
         {
@@ -410,7 +393,6 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
     {
         try
         {
-            var count = 0;
             IQueryable<EntityType> dbQuery = _db.Set<EntityType>().Where(x => !x.IsDeleted);
 
             if (where != null)
@@ -418,9 +400,7 @@ public abstract class Repository<EntityType, DbContextType> : IRepository<Entity
                 dbQuery = dbQuery.Where(where);
             }
 
-            count = dbQuery.Count();
-
-            return (long)count;
+            return dbQuery.Count();
         }
         catch (Exception ex)
         {
