@@ -134,7 +134,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
             bool trackable = false
         )
         {
-            EntityType model = null;
+            EntityType item = null;
             ModelType result = null;
             IQueryable<EntityType> query = _db.Set<EntityType>().AsQueryable();
             if (!trackable)
@@ -171,14 +171,13 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                 query = query.Where(where).AsQueryable();
             }
 
-            model = await query.SingleOrDefaultAsync();
-            if (model != null)
+            item = await query.SingleOrDefaultAsync();
+            if (item != null)
             {
-                result = Activator.CreateInstance<ModelType>();
-                result = _mapper.Map<ModelType>(model);
+                result = _mapper.Map<ModelType>(item);
             }
 
-            return await Task.FromResult(result);
+            return result;
         }
 
         /// <summary>
@@ -194,7 +193,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
             bool trackable = false
         )
         {
-            EntityType model = null;
+            EntityType item = null;
             ModelType result = null;
             IQueryable<EntityType> query = _db.Set<EntityType>().AsQueryable();
             if (!trackable)
@@ -231,14 +230,13 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                 query = query.Where(where).AsQueryable();
             }
 
-            model = await query.FirstOrDefaultAsync();
-            if (model != null)
+            item = await query.FirstOrDefaultAsync();
+            if (item != null)
             {
-                result = Activator.CreateInstance<ModelType>();
-                result = _mapper.Map<ModelType>(model);
+                result = _mapper.Map<ModelType>(item);
             }
 
-            return await Task.FromResult(result);
+            return result;
         }
 
 
@@ -279,7 +277,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
         /// <returns></returns>
         public virtual async Task<ModelType> GetByIdAsync(string id)
         {
-            EntityType model = null;
+            EntityType item = null;
             ModelType result = null;
             try
             {
@@ -297,16 +295,16 @@ namespace RalraTra.EntityFramework.Repository.Implementation
 
                 if (filterBy != null)
                 {
-                    model = await query.FirstOrDefaultAsync(filterBy);
+                    item = await query.FirstOrDefaultAsync(filterBy);
                 }
                 // End setting default where clause if IEntity / ISoftDeletable etc
 
-                if (model != null)
+                if (item != null)
                 {
-                    result = _mapper.Map<ModelType>(model);
+                    result = _mapper.Map<ModelType>(item);
                 }
 
-                return await Task.FromResult(result);
+                return result;
             }
             catch (Exception)
             {
@@ -356,7 +354,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                 {
                     if (IsAuditable)
                     {
-                        SetPropertyValueIfExists(item, "CreatedDate", TimeProvider.System.GetUtcNow().UtcDateTime);
+                        SetPropertyValueIfExists(item, nameof(IAuditable.CreatedDate), TimeProvider.System.GetUtcNow().UtcDateTime);
                     }
                     _db.Entry(item).State = EntityState.Added;
                     await _db.SaveChangesAsync();
@@ -370,7 +368,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
 
                 if (transaction != null) await transaction.CommitAsync();
 
-                return await Task.FromResult(result);
+                return result;
             }
             catch (Exception)
             {
@@ -400,12 +398,12 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                 {
                     if (ImplementsEntity(item))
                     {
-                        _db.DetachLocalObject(item, $"{GetPropertyValueIfExists(item, "Id")}");
+                        _db.DetachLocalObject(item, $"{GetPropertyValueIfExists(item, nameof(IEntity.Id))}");
                     }
 
                     if (IsAuditable)
                     {
-                        SetPropertyValueIfExists(item, "UpdatedDate", TimeProvider.System.GetUtcNow().UtcDateTime);
+                        SetPropertyValueIfExists(item, nameof(IAuditable.UpdatedDate), TimeProvider.System.GetUtcNow().UtcDateTime);
                     }
 
                     _db.Entry(item).State = EntityState.Modified;
@@ -419,7 +417,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
 
                 if (transaction != null) await transaction.CommitAsync();
 
-                return await Task.FromResult(result);
+                return result;
             }
             catch (Exception)
             {
@@ -487,7 +485,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                     {
                         if (IsSoftDeletable)
                         {
-                            SetPropertyValueIfExists(item, "IsDeleted", true);
+                            SetPropertyValueIfExists(item, nameof(ISoftDeletable.IsDeleted), true);
                         }
 
                         _db.Entry(item).State = IsSoftDeletable ? EntityState.Modified : EntityState.Deleted;
@@ -519,7 +517,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                         {
                             if (IsSoftDeletable)
                             {
-                                SetPropertyValueIfExists(item, "IsDeleted", true);
+                                SetPropertyValueIfExists(item, nameof(ISoftDeletable.IsDeleted), true);
                             }
                             _db.Entry(item).State = IsSoftDeletable ? EntityState.Modified : EntityState.Deleted;
                             await _db.SaveChangesAsync();
@@ -534,7 +532,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
 
                 if (transaction != null) await transaction.CommitAsync();
 
-                return await Task.FromResult(result);
+                return result;
             }
             catch (Exception)
             {
@@ -604,7 +602,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                         // begin detach local scoped item prior to update / delete
                         if (IsIEntity)
                         {
-                            _db.DetachLocalObject(item, $"{GetPropertyValueIfExists(item, "Id")}");
+                            _db.DetachLocalObject(item, $"{GetPropertyValueIfExists(item, nameof(IEntity.Id))}");
                         }
                         // end detach local scoped item prior to update / delete
 
@@ -632,7 +630,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                             // begin detach local scoped item prior to update / delete
                             if (ImplementsEntity(item))
                             {
-                                _db.DetachLocalObject(item, $"{GetPropertyValueIfExists(item, "Id")}");
+                                _db.DetachLocalObject(item, $"{GetPropertyValueIfExists(item, nameof(IEntity.Id))}");
                             }
                             // end detach local scoped item prior to update / delete
 
@@ -643,7 +641,7 @@ namespace RalraTra.EntityFramework.Repository.Implementation
                 }
                 if (transaction != null) await transaction.CommitAsync();
 
-                return await Task.FromResult(true);
+                return true;
             }
             catch (Exception)
             {
